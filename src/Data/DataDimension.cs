@@ -1,0 +1,6 @@
+namespace WelleLia.CubeBrowser.Data
+{
+    public class DataDimension : DataDimension<uint, uint>
+    {
+    }
+}

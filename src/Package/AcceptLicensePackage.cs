@@ -1,0 +1,12 @@
+namespace WelleLia.CubeBrowser.Package {
+    class AcceptLicensePackage : CubePackage {
+        public AcceptLicensePackage() {
+        }
+
+        public override byte[] ToBytes() {
+            ByteWriter bw = new ByteWriter();
+            bw.writeByte(131);
+            return bw.GetBytes();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace WelleLia.CubeBrowser.Package
+{
+    public enum AuthenticationResult
+    {
+        Failed,
+        Accepted,
+        AllreadyLoggedIn,
+        AccountNotActive,
+        PasswordExpired,
+        ServerError
+    }
+}

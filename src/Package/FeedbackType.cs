@@ -1,0 +1,9 @@
+namespace WelleLia.CubeBrowser.Package
+{
+    public enum FeedbackType
+    {
+        BugReport = 1,
+        FeatureRequest,
+        CellsCopiedReport,
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace WelleLia.CubeBrowser.Package
+{
+    class PackedInfoOld
+    {
+        public String Name { get; set; }
+    }
+}

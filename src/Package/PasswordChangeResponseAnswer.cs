@@ -1,0 +1,9 @@
+namespace WelleLia.CubeBrowser.Package
+{
+    public enum PasswordChangeResponseAnswer
+    {
+        WrongOldPassword,
+        Accepted,
+        PasswordNotSafe
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace WelleLia.CubeBrowser.Package
+{
+    public class PasswordChangeResponsePackage : CubePackage
+    {
+        public PasswordChangeResponseAnswer Answer;
+
+        public PasswordChangeResponsePackage(Byte[] input)
+        {
+            var bytes = new ByteReader(input);
+            bytes.ReadByte();
+            int variable = bytes.ReadInt();
+            Answer = (PasswordChangeResponseAnswer)variable;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace WelleLia.CubeBrowser.Package
+{
+    class ThrowOutPackage : CubePackage
+    {
+        public ThrowOutPackage(byte[] input)
+        {
+            var bytes = new ByteReader(input);
+            bytes.ReadByte();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace WelleLia.CubeBrowser.Package
+{
+    public enum TopCountMode
+    {
+        Off,
+        TopCount,
+        BottomCount
+    }
+}

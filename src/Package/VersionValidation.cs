@@ -1,0 +1,12 @@
+namespace WelleLia.CubeBrowser.Package
+{
+    public enum VersionValidation
+    {
+        NotChecked,
+        Valid,
+        Update,
+        UpdateRequired,
+        HaveUpdated
+    }
+
+}

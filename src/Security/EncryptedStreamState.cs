@@ -1,0 +1,10 @@
+namespace WelleLia.CubeBrowser.Security
+{
+    public enum EncryptedStreamState
+    {
+        Unencrypted,
+        Authenticating,
+        Encrypted,
+        Closed,
+    }
+}

@@ -1,0 +1,8 @@
+namespace WelleLia.CubeBrowser.Structure
+{
+    public enum ClientType : byte
+    {
+        DesktopCubeBrowser,
+        RanksWebApp,
+    }
+}

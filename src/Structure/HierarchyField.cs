@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+
+namespace WelleLia.CubeBrowser.Structure
+{
+    public class HierarchyField : StructuralField
+    {
+        public override CubeFieldLoadStatus LoadStatus
+        {
+            get
+            {
+                var lossStatus = CubeFieldLoadStatus.Valid;
+
+                foreach (var e in SubFields)
+                    if (e.LoadStatus != CubeFieldLoadStatus.Valid)
+                        lossStatus = CubeFieldLoadStatus.Invalid;
+
+                return lossStatus;
+            }
+        }
+
+        /// <summary>
+        /// Get all sub-fields at all levels of the inheritance hierarchy (each level highest to lowest under parent)
+        /// </summary>
+        public List<StructuralField> SubFields { get; private set; }
+
+        public HierarchyField(uint id, string name)
+            : base(id, name)
+        {
+            SubFields = new List<StructuralField>();
+        }
+    }
+}
