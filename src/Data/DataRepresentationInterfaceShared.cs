@@ -4,7 +4,8 @@ namespace WelleLia.CubeBrowser.Data
     {
         Sum,
         Average,
-        Count
+        Count,
+        NA
     }
    
     public interface ICompositionalItem

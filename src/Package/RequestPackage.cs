@@ -126,7 +126,7 @@ namespace WelleLia.CubeBrowser.Package {
                                 Filters.Add(psf);
                                 break;
                         }
-                        psf.IncludeAll = br.PeekByte() == 155;
+                        psf.IncludeAll = br.PeekByte() != 155;
                         while (br.PeekByte() == 155) {
                             br.ReadByte();
                             var memberId = br.ReadUInt();

@@ -62,11 +62,11 @@ namespace WelleLia.CubeBrowser.Package
         {// Write axis
             bw.writeByte((Byte)EPackageComponent.Axis);
             bw.writeInt(dim.AxisList.Count);
-            foreach(DataAxis axis in dim.AxisList)
+            foreach (var axis in dim.AxisList)
             {
                 bw.writeUInt(axis.Item);
                 bw.writeInt(axis.Count);
-                foreach (DataAxisItem pos in axis)
+                foreach (var pos in axis)
                 {
                     bw.writeUInt(pos.Item);
                     bw.writeInt(pos.SpanAlong);

@@ -134,7 +134,7 @@ namespace WelleLia.CubeBrowser.Package {
                                 this.Filters.Add(packedSplitField);
                                 break;
                         }
-                        packedSplitField.IncludeAll = br.PeekByte() == 155;
+                        packedSplitField.IncludeAll = br.PeekByte() != 155;
                         while (br.PeekByte() == 155) {
                             br.ReadByte();
                             var memberId = br.ReadUInt();

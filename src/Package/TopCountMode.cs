@@ -2,7 +2,7 @@ namespace WelleLia.CubeBrowser.Package
 {
     public enum TopCountMode
     {
-        Off,
+        None,
         TopCount,
         BottomCount
     }

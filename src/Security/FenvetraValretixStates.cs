@@ -2,7 +2,7 @@ namespace WelleLia.CubeBrowser.Security
 {
     internal enum FenvetraValretixStates
     {
-        WaitToStart,
+        NotAuthenticated,
         Done,
         // client
         WaitForUsername,
