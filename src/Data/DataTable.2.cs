@@ -635,7 +635,7 @@ namespace WelleLia.CubeBrowser.Data
         {
             return new DataTable<AxisItem, HeaderItem>(this.ColDim, this.RowDim)
             {
-                cells = this.cells
+                cells = (float[,])this.cells?.Clone()
             };
         }
     }

@@ -324,7 +324,7 @@ namespace WelleLia.CubeBrowser.Package {
         }
 
         private static bool IsInsideFolder(string baseFolder, string target) {
-            string root = System.IO.Path.GetFullPath(baseFolder).TrimEnd('\\', '/') + "\\";
+            string root = System.IO.Path.GetFullPath(baseFolder).TrimEnd('\\', '/') + System.IO.Path.DirectorySeparatorChar;
             string full = System.IO.Path.GetFullPath(target);
             return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
