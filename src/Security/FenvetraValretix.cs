@@ -352,8 +352,8 @@ namespace WelleLia.CubeBrowser.Security
 			this.password = BitConverter.ToString(hash);
 			cypher.SetKey(startKey);
 			byte[] toSend = Encoding.Unicode.GetBytes(username);
-			this.send(toSend);
 			this.state = FenvetraValretixStates.WaitForChallengeClient;
+			this.send(toSend);
 		}
 
 		public void AuthenticateAsServer()
