@@ -171,5 +171,10 @@ public class DataTableTests
         Assert.Equal(2, dim.GetSplitOnIndex(0));
         Assert.Equal(1, dim.GetSplitOnIndex(1));
         Assert.Equal(2, dim.GetSplitOnIndex(2));
+
+        table.AddRowTotals(999); // the grand total leaves level 1 empty
+        var withTotals = table.RowDim.Clone();
+        Assert.Equal(Spans(table.RowDim), Spans(withTotals));
+        Assert.Null(withTotals.AxisList[1].GetByIndex(table.RowDim.IndexCount - 1));
     }
 }

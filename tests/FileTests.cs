@@ -85,6 +85,12 @@ public class FileTests
             Assert.Equal(CubeFieldLoadStatus.Invalid, cached.LoadStatus);
             cached.Validate(new HashCode(links));
             Assert.Equal(CubeFieldLoadStatus.Valid, cached.LoadStatus);
+
+            // a measure with no links is related to every field
+            var none = (StructureFragmentValuePackage)CubePackage.FromBytes(Bytes((byte)99, 7, 6u, Lzma(new byte[0])));
+            var unlinked = new ValueField(6, "Count");
+            none.LoadInto(unlinked);
+            Assert.True(unlinked.IsFieldRelated(new ValueField(13, "Any")));
         }
     }
 

@@ -33,6 +33,37 @@ public class PackageTests
         Assert.Equal("1.10: 10 11 | 1.11: 20 NaN | 2.20: 30 31 | 2.21: NaN NaN", Rows(read.DataTable));
     }
 
+    /// <summary>Each level's header at each position, "-" where a header above spans across.</summary>
+    static string Positions(DataDimension<uint, uint> dim)
+    {
+        return string.Join(" / ", dim.AxisList.Select(a => string.Join(" ", Enumerable.Range(0, a.Length).Select(i => a.GetByIndex(i)?.Item.ToString() ?? "-"))));
+    }
+
+    [Fact]
+    public void TablesWithTotalsAndCollapsesComeBack()
+    {
+        foreach (var build in new Action<DataTable>[] {
+            t => { t.AddRowTotals(999); t.AddColTotals(999); },
+            t => t.Collapse(false, 999, 0, 2, CollapseMode.Max, false) })
+        {
+            var package = new TableDataPackage(1);
+            var table = package.DataTable;
+            Fill(table.ColDim, L(100, 1000), L(100, 1001), L(101, 1000));
+            Fill(table.RowDim, L(1, 5, 10), L(1, 6, 11), L(2, 7, 10));
+            for (int x = 0; x < 3; x++)
+                for (int y = 0; y < 3; y++)
+                    table[x, y] = x + 10 * y;
+            table.MergeHeaders();
+            build(table);
+
+            var read = ((TableDataPackage)CubePackage.FromBytes(package.ToBytes())).DataTable;
+
+            Assert.Equal(Spans(table.RowDim) + Positions(table.RowDim), Spans(read.RowDim) + Positions(read.RowDim));
+            Assert.Equal(Spans(table.ColDim) + Positions(table.ColDim), Spans(read.ColDim) + Positions(read.ColDim));
+            Assert.Equal(Rows(table), Rows(read));
+        }
+    }
+
     static string Describe(List<PackedSplitField> fields)
     {
         return string.Join(" ", fields.Select(f => f.Id + (f.IncludeAll ? "*" : "") + ":" + string.Join(",", f.IncludedMembers.Select(m => m.Id))));
@@ -46,6 +77,11 @@ public class PackageTests
         some.IncludedMembers.Add(new PackedMemberField(6));
         some.IncludedMembers.Add(new PackedMemberField(7));
         return new List<PackedSplitField> { all, some };
+    }
+
+    static string Top(TableRequestPackage request)
+    {
+        return string.Join(" ", request.TopCountMode, request.TopCountMember, request.TopCountIndex, request.FullQuery, string.Join(",", request.Values.Select(v => v.Id + "/" + v.TopCount)));
     }
 
     [Fact]
@@ -65,6 +101,22 @@ public class PackageTests
         Assert.Equal("0*: 2:10,20", Describe(tableRead.Rows));
         Assert.Equal("50*:5 51:6,7", Describe(tableRead.Filters));
         Assert.Equal(new uint[] { 70 }, tableRead.Values.Select(v => v.Id));
+
+        var tops = new[]
+        {
+            new TableRequestPackage { TopCountMode = TopCountMode.TopCount, TopCountMember = 7 },
+            new TableRequestPackage { TopCountMode = TopCountMode.BottomCount, TopCountIndex = 3, FullQuery = true },
+            new TableRequestPackage { TopCountMode = TopCountMode.BottomCount },
+        };
+        foreach (var top in tops)
+        {
+            top.Values.Add(new PackedValueField(400) { TopCount = 5 });
+            top.Values.Add(new PackedValueField(401) { TopCount = 6 });
+            Assert.Equal(Top(top), Top(new TableRequestPackage(top.ToBytes(), 0)));
+        }
+        // values marked with 151, as read before
+        var marked = new TableRequestPackage(Bytes((byte)102, 9L, (byte)2, (byte)1, (byte)0, (byte)103, (byte)150, 400u, (byte)151, 5, "x"), 0);
+        Assert.Equal("TopCount 0 -1 False 400/5", Top(marked));
 
         var request = new RequestPackage(columns, rows, Filters()) { FullQuery = true };
         request.Values.Add(new PackedField(70));
@@ -107,6 +159,7 @@ public class PackageTests
         };
         foreach (var pair in expected)
             Assert.Equal(pair.Value, pair.Key.ToBytes());
+        Assert.All(expected.Keys, package => Assert.True(package.GetType().IsPublic));
     }
 
     [Fact]

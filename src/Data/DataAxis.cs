@@ -284,6 +284,7 @@ namespace WelleLia.CubeBrowser.Data
             {
                 ret.Add(this.items[i].Clone());
             }
+            ret.indexRemap = new List<int>(this.indexRemap);
             return ret;
         }
     }

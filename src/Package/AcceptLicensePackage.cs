@@ -1,5 +1,5 @@
 namespace WelleLia.CubeBrowser.Package {
-    class AcceptLicensePackage : CubePackage {
+    public class AcceptLicensePackage : CubePackage {
         public AcceptLicensePackage() {
         }
 

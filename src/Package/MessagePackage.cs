@@ -4,7 +4,7 @@ using System.Text;
 
 namespace WelleLia.CubeBrowser.Package
 {
-    class MessagePackage : CubePackage
+    public class MessagePackage : CubePackage
     {
         private String message;
 

@@ -4,7 +4,7 @@ using System.Text;
 
 namespace WelleLia.CubeBrowser.Package
 {
-    class RequestMoreInfoPackage : CubePackage
+    public class RequestMoreInfoPackage : CubePackage
     {
         public MemberField Member { get; set; }
 

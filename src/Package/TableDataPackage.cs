@@ -51,11 +51,24 @@ namespace WelleLia.CubeBrowser.Package
                     p.SpanAlong = br.ReadInt();
                     p.SpanAcross = br.ReadInt();
 
+                    while (isSpannedAcross(dim, axis.Length)) axis.InsertEmpty(axis.Length);
                     axis.Add(p);
                 }
+                while (isSpannedAcross(dim, axis.Length)) axis.InsertEmpty(axis.Length);
                 
 				dim.AxisList.Add ( axis );
             }
+        }
+
+        private static Boolean isSpannedAcross(DataDimension<UInt32, UInt32> dim, Int32 index)
+        {// Is the position, at the level being read, left empty by a header of a level above
+            Int32 level = dim.AxisList.Count;
+            for (Int32 l = 0; l < level && index < dim.AxisList[0].Length; l++)
+            {
+                var item = dim.AxisList[l].GetByIndex(index);
+                if (item != null && l + item.SpanAcross > level) return true;
+            }
+            return false;
         }
 
         private void writeDimension(DataDimension<UInt32, UInt32> dim, ByteWriter bw)

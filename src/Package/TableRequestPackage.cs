@@ -98,6 +98,8 @@ namespace WelleLia.CubeBrowser.Package {
                     packedMeasure.TopCount = br.ReadInt();
                 }
                 br.ReadString();
+            } else if (TopCountMode != TopCountMode.None) {
+                packedMeasure.TopCount = br.ReadInt();
             }
             return packedMeasure;
         }
@@ -109,8 +111,14 @@ namespace WelleLia.CubeBrowser.Package {
             requestId = br.ReadLong();
 
             if (br.ReadByte() > 0) {
-                if (br.ReadByte() == 1) {
-                    TopCountMode = TopCountMode.TopCount;
+                byte topCount = br.ReadByte();
+                if (topCount > 0) {
+                    TopCountMode = topCount > 4 ? TopCountMode.BottomCount : TopCountMode.TopCount;
+                    if (topCount % 4 == 2) {
+                        TopCountMember = br.ReadUInt();
+                    } else if (topCount % 4 == 3) {
+                        TopCountIndex = (int)br.ReadUInt();
+                    }
                 }
                 if (br.ReadByte() == 1) {
                     FullQuery = true;

@@ -1,6 +1,6 @@
 namespace WelleLia.CubeBrowser.Package
 {
-    class ThrowOutPackage : CubePackage
+    public class ThrowOutPackage : CubePackage
     {
         public ThrowOutPackage(byte[] input)
         {

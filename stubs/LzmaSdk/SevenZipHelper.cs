@@ -16,6 +16,8 @@ namespace SevenZip.Compression.LZMA
             var properties = new byte[5];
             Array.Copy(inputBytes, properties, 5);
             long outputSize = BitConverter.ToInt64(inputBytes, 5);
+            if (outputSize == 0)
+                return new byte[0];
             var input = new MemoryStream(inputBytes, 13, inputBytes.Length - 13);
             using (var lzma = new LzmaStream(properties, input, input.Length, outputSize))
             {
