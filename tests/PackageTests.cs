@@ -91,12 +91,13 @@ public class PackageTests
         var rows = Fill(new DataDimension(), L(1, 10), L(2, 20));
         rows.AxisList[0].Item = 0;
 
-        var table = new TableRequestPackage(columns, rows, Filters()) { FullQuery = true };
+        var table = new TableRequestPackage(columns, rows, Filters()) { FullQuery = true, UseWhere = true, ExcludeYear = true, KeepOlapSortOrder = true };
         table.Values.Add(new PackedValueField(70));
         var tableRead = new TableRequestPackage(table.ToBytes(), 0);
 
         Assert.Equal(table.RequestId, tableRead.RequestId);
         Assert.True(tableRead.FullQuery);
+        Assert.True(tableRead.UseWhere && tableRead.ExcludeYear && tableRead.KeepOlapSortOrder);
         Assert.Equal("1:100,101", Describe(tableRead.Columns));
         Assert.Equal("0*: 2:10,20", Describe(tableRead.Rows));
         Assert.Equal("50*:5 51:6,7", Describe(tableRead.Filters));

@@ -110,7 +110,8 @@ namespace WelleLia.CubeBrowser.Package {
             br.ReadByte();
             requestId = br.ReadLong();
 
-            if (br.ReadByte() > 0) {
+            byte settings = br.ReadByte();
+            if (settings > 0) {
                 byte topCount = br.ReadByte();
                 if (topCount > 0) {
                     TopCountMode = topCount > 4 ? TopCountMode.BottomCount : TopCountMode.TopCount;
@@ -122,6 +123,10 @@ namespace WelleLia.CubeBrowser.Package {
                 }
                 if (br.ReadByte() == 1) {
                     FullQuery = true;
+                }
+                if (settings >= 3) {
+                    UseWhere = br.ReadBool();
+                    ExcludeYear = br.ReadBool();
                 }
             }
             while (br.CanRead) {
@@ -161,6 +166,8 @@ namespace WelleLia.CubeBrowser.Package {
                             readMeasureField(br);
                         }
                     }
+                } else if (type == 105) {
+                    KeepOlapSortOrder = br.ReadBool();
                 }
             }
         }
