@@ -56,6 +56,12 @@ public class ConnectionTests : IDisposable
                 Thread.Sleep(100);
             answer = new[] { stream.ReadByte() };
             Assert.False(stream.DataAvailable);
+
+            // the server ends the session: the stream is no longer readable
+            stream.Write(new DisconnectPackage().ToBytes());
+            for (int i = 0; i < 50 && stream.CanRead; i++)
+                Thread.Sleep(100);
+            Assert.False(stream.CanRead);
         }));
         Assert.IsType<PingResponsePackage>(CubePackage.FromBytes(answer));
     }

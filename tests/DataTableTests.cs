@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using WelleLia.CubeBrowser.Data;
 using Xunit;
 using static TableHelpers;
@@ -29,6 +30,13 @@ public class DataTableTests
         table.ColDim.Swap(0, 1);
         Assert.Equal("101 100", table.ColDim[0, 0].Item + " " + table.ColDim[0, 1].Item);
         Assert.Equal("1.10: 11 10 | 1.11: NaN 20 | 2.20: 31 30", Rows(table));
+
+        // an item inserted before others: the lines after it keep their items
+        var axis = new DataAxis<uint, uint>();
+        axis.Add(new DataAxisItem<uint>(1) { SpanAlong = 2 });
+        axis.Add(new DataAxisItem<uint>(2));
+        axis.Insert(0, new DataAxisItem<uint>(0));
+        Assert.Equal("0 1 1 2", string.Join(" ", Enumerable.Range(0, axis.Length).Select(i => axis.GetByIndex(i).Item)));
     }
 
     [Fact]
@@ -42,6 +50,16 @@ public class DataTableTests
         table.RowDim.UnmergeHeaders();
         Assert.Equal("1x1 1x1 2x1 / 10x1 11x1 20x1", Spans(table.RowDim));
         Assert.Equal("1.10: 10 11 | 1.11: 20 NaN | 2.20: 30 31", Rows(table));
+
+        // the grand total's empty slot stays when unmerged
+        table.MergeHeaders();
+        table.AddRowTotals(999, true, false);
+        table.RowDim.UnmergeHeaders();
+        Assert.Equal("1.10: 10 11 | 1.11: 20 NaN | 2.20: 30 31 | 999.999: 60 42", Rows(table));
+
+        // the unmerged headers still grow with a collapse under them
+        table.Collapse(false, 999, 1, 0, CollapseMode.None, false);
+        Assert.Equal("1.999: 10 11 | 1.999: 20 0 | 2.999: 30 31 | 999.999: 60 42", Rows(table));
     }
 
     [Fact]
@@ -58,6 +76,18 @@ public class DataTableTests
 
         table.AddColTotals(999);
         Assert.Equal("1.10: 10 11 21 | 1.11: 20 NaN 20 | 1.999: 30 11 41 | 2.20: 30 31 61 | 999.999: 60 42 102", Rows(table));
+
+        // the grand total's line has an empty slot under its header
+        table.RowDim.Move(4, 0);
+        Assert.Equal("999.999: 60 42 102 | 1.10: 10 11 21 | 1.11: 20 NaN 20 | 1.999: 30 11 41 | 2.20: 30 31 61", Rows(table));
+
+        // a line inserted inside a merged header splits it; the part after it still takes its sub-total
+        var split = new DataTable<uint, uint>(Dim(L(100)), Dim(L(1, 10), L(1, 11), L(1, 12)));
+        split[0, 0] = 1; split[0, 1] = 2; split[0, 2] = 4;
+        split.MergeHeaders();
+        split.RowDim.Insert(1, new List<uint> { 1, 15 });
+        split.AddRowTotals(999, false, true);
+        Assert.Equal("1.10: 1 | 1.15: NaN | 1.11: 2 | 1.12: 4 | 1.999: 6", Rows(split));
     }
 
     [Fact]
@@ -103,6 +133,7 @@ public class DataTableTests
         var table = new DataTable<uint, uint>(Dim(L(100)), Dim(L(1, 5, 10), L(1, 6, 11), L(1, 7, 10)));
         table[0, 0] = 1; table[0, 1] = 2; table[0, 2] = 4;
         table.MergeHeaders();
+        table.EmptyClone(); // shares the dimensions, has no cells
 
         table.Collapse(false, 999, 1, 2, CollapseMode.Max, false);
 
@@ -133,6 +164,21 @@ public class DataTableTests
         Assert.Equal("1.10: 10 | 1.12: 12 | 1.15: 0 | 2.20: 20", Rows(table));
         table.RowDim.Remove(1);
         Assert.Equal("1.10: 10 | 1.15: 0 | 2.20: 20", Rows(table));
+
+        // an old line with no header, where the replacement has one
+        var named = new DataTable<uint, string>(Named("x"), Named(null, "b"));
+        named[0, 0] = 1; named[0, 1] = 2;
+        named.SwapRowDimension(Named("a", "b"));
+        Assert.Equal(" 1 | a 0 | b 2", string.Join(" | ", Enumerable.Range(0, named.Height).Select(y => named.RowDim[0, y].Item + " " + named[0, y])));
+    }
+
+    static DataDimension<uint, string> Named(params string[] headers)
+    {
+        var dim = new DataDimension<uint, string>();
+        dim.AxisList.Add(new DataAxis<uint, string>());
+        foreach (var header in headers)
+            dim.AddItem(new DataAxisItem<string>(header), 0);
+        return dim;
     }
 
     [Fact]
@@ -176,5 +222,10 @@ public class DataTableTests
         var withTotals = table.RowDim.Clone();
         Assert.Equal(Spans(table.RowDim), Spans(withTotals));
         Assert.Null(withTotals.AxisList[1].GetByIndex(table.RowDim.IndexCount - 1));
+
+        var broken = new DataTable<uint, uint>(Dim(L(100)), Dim(L(1, 5, 10), L(1, 6, 11), L(2, 7, 10)));
+        broken[0, 0] = 1;
+        broken.AddRowTotals(999, 2, true, false); // 999.-.10 and 999.-.11
+        Assert.Equal(1, broken.RowDim.GetSplitOnIndex(4));
     }
 }

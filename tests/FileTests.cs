@@ -73,15 +73,15 @@ public class FileTests
             Assert.Equal(links, File.ReadAllBytes(Path.Combine(folder.Path, "Cache", "value_7_5.bin")));
 
             var measure = new ValueField(5, "Volume");
-            Assert.True(measure.IsFieldRelated(new ValueField(13, "Any")));
+            Assert.True(measure.IsFieldRelated(new SplitField(13, "Any")));
             package.LoadInto(measure);
-            Assert.True(measure.IsFieldRelated(new ValueField(12, "Linked")));
-            Assert.False(measure.IsFieldRelated(new ValueField(13, "Unlinked")));
+            Assert.True(measure.IsFieldRelated(new SplitField(12, "Linked")));
+            Assert.False(measure.IsFieldRelated(new SplitField(13, "Unlinked")));
 
             var cached = new ValueField(5, "Volume");
             cached.LoadFromFile(7);
-            Assert.True(cached.IsFieldRelated(new ValueField(11, "Linked")));
-            Assert.False(cached.IsFieldRelated(new ValueField(13, "Unlinked")));
+            Assert.True(cached.IsFieldRelated(new SplitField(11, "Linked")));
+            Assert.False(cached.IsFieldRelated(new SplitField(13, "Unlinked")));
             Assert.Equal(CubeFieldLoadStatus.Invalid, cached.LoadStatus);
             cached.Validate(new HashCode(links));
             Assert.Equal(CubeFieldLoadStatus.Valid, cached.LoadStatus);
@@ -90,7 +90,7 @@ public class FileTests
             var none = (StructureFragmentValuePackage)CubePackage.FromBytes(Bytes((byte)99, 7, 6u, Lzma(new byte[0])));
             var unlinked = new ValueField(6, "Count");
             none.LoadInto(unlinked);
-            Assert.True(unlinked.IsFieldRelated(new ValueField(13, "Any")));
+            Assert.True(unlinked.IsFieldRelated(new SplitField(13, "Any")));
         }
     }
 
@@ -106,7 +106,7 @@ public class FileTests
             File.WriteAllBytes(updater, new byte[] { 9 });
             File.SetAttributes(updater, FileAttributes.ReadOnly);
 
-            CubePackage.FromBytes(Bytes((byte)95,
+            var package = (FileUpdatePackage)CubePackage.FromBytes(Bytes((byte)95,
                 "\\..\\escaped.dll", 1, new byte[] { 6 },
                 "REClientUpdate.exe", 2, new byte[] { 1, 2 },
                 "\\REClientUpdate\\..\\..\\escaped.txt", 1, new byte[] { 7 },
@@ -118,6 +118,10 @@ public class FileTests
             Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(Path.Combine(program, "ToInstall", "lib", "a.dll")));
             Assert.False(File.Exists(Path.Combine(program, "escaped.dll")));
             Assert.False(File.Exists(Path.Combine(folder.Path, "escaped.txt")));
+            Assert.False(package.Error);
+
+            // an entry cut short is not taken as a finished update
+            Assert.True(((FileUpdatePackage)CubePackage.FromBytes(Bytes((byte)95, "\\lib\\b.dll", 5, new byte[] { 1 }))).Error);
         }
     }
 

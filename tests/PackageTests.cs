@@ -119,12 +119,12 @@ public class PackageTests
         var marked = new TableRequestPackage(Bytes((byte)102, 9L, (byte)2, (byte)1, (byte)0, (byte)103, (byte)150, 400u, (byte)151, 5, "x"), 0);
         Assert.Equal("TopCount 0 -1 False 400/5", Top(marked));
 
-        var request = new RequestPackage(columns, rows, Filters()) { FullQuery = true };
+        var request = new RequestPackage(columns, rows, Filters()) { FullQuery = true, UseTopCount = true };
         request.Values.Add(new PackedField(70));
         var requestRead = new RequestPackage(request.ToBytes(), RequestType.All, 0);
 
         Assert.Equal(request.RequestId, requestRead.RequestId);
-        Assert.True(requestRead.FullQuery);
+        Assert.True(requestRead.FullQuery && requestRead.UseTopCount);
         Assert.Equal("1:100,101,100", Describe(requestRead.Columns));
         Assert.Equal("0:1,2 2:10,20", Describe(requestRead.Rows));
         Assert.Equal("50*: 51:6,7", Describe(requestRead.Filters));
@@ -182,6 +182,7 @@ public class PackageTests
         Assert.Equal("9 s c a d 2020 1.5 2.5", string.Join(" ", point.Id, point.Source, point.Comment, point.Asset, point.Data, point.Year, point.OldValue, point.NewValue));
 
         Assert.Equal("hi", ((MessagePackage)CubePackage.FromBytes(Bytes((byte)80, "hi"))).Message);
+        Assert.Equal("\u0393\u03b5\u03b9\u03ac", ((MessagePackage)CubePackage.FromBytes(Bytes((byte)80, "\u0393\u03b5\u03b9\u03ac"))).Message);
         Assert.IsType<PingPackage>(CubePackage.FromBytes(Bytes((byte)81)));
         Assert.IsType<PingResponsePackage>(CubePackage.FromBytes(Bytes((byte)82)));
         Assert.IsType<DisconnectPackage>(CubePackage.FromBytes(Bytes((byte)83)));

@@ -81,10 +81,14 @@ namespace WelleLia.CubeBrowser.Data
 
         public void Insert(int index, DataAxisItem<HeaderItem> item)
         {
+            int rangeStart = index == items.Count ? indexRemap.Count : indexRemap.IndexOf(index);
             items.Insert(index, item);
             item.SpanAlongChanged += item_SpanAlongChanged;
+            for (int i = 0; i < indexRemap.Count; i++)
+                if (indexRemap[i] >= index)
+                    indexRemap[i]++;
             for (int i = 0; i < item.SpanAlong; i++)
-                indexRemap.Insert(index, index);
+                indexRemap.Insert(rangeStart, index);
         }
 
         public void RemoveAt(int index)
@@ -127,7 +131,9 @@ namespace WelleLia.CubeBrowser.Data
                 DataAxisItem<HeaderItem> temp = items[itemIndex];
                 int originalSpan = temp.SpanAlong;
                 temp.SpanAlong = index - rangeStart;
-                items.Insert(itemIndex + 1, new DataAxisItem<HeaderItem>(temp.Item) { SpanAlong = originalSpan - temp.SpanAlong, SpanAcross = temp.SpanAcross });
+                var splitItem = new DataAxisItem<HeaderItem>(temp.Item) { SpanAlong = originalSpan - temp.SpanAlong, SpanAcross = temp.SpanAcross };
+                splitItem.SpanAlongChanged += item_SpanAlongChanged;
+                items.Insert(itemIndex + 1, splitItem);
 
                 for (int i = index; i < indexRemap.Count; i++)
                 {
@@ -201,6 +207,8 @@ namespace WelleLia.CubeBrowser.Data
         {
             if (index == 0) return true;
             if (index < 0 || index >= indexRemap.Count) throw new IndexOutOfRangeException();
+            if (indexRemap[index] == -1 || indexRemap[index - 1] == -1)
+                return indexRemap[index] != indexRemap[index - 1];
             if (items[indexRemap[index]].Item == null || items[indexRemap[index - 1]].Item == null)
                 return false;
             return !items[indexRemap[index]].Item.Equals(items[indexRemap[index - 1]].Item);
@@ -229,13 +237,15 @@ namespace WelleLia.CubeBrowser.Data
                     items.RemoveAt(i);
                     for (int j = 0; j < item.SpanAlong; j++)
                     {
-                        items.Insert(i, new DataAxisItem<HeaderItem>(item.Item) { SpanAcross = item.SpanAcross });
+                        var unmergedItem = new DataAxisItem<HeaderItem>(item.Item) { SpanAcross = item.SpanAcross };
+                        unmergedItem.SpanAlongChanged += item_SpanAlongChanged;
+                        items.Insert(i, unmergedItem);
                     }
                 }
             }
-            indexRemap.Clear();
-            for (int i = 0; i < items.Count; i++)
-                this.indexRemap.Add(i);
+            for (int i = 0, itemIndex = 0; i < indexRemap.Count; i++)
+                if (indexRemap[i] != -1)
+                    this.indexRemap[i] = itemIndex++;
         }
 
         public void MergeHeaders(int from, int to)

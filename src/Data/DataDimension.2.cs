@@ -113,8 +113,7 @@ namespace WelleLia.CubeBrowser.Data
             List<HeaderItem> items = new List<HeaderItem>(LevelCount);
             for (int i = 0; i < LevelCount; i++)
             {
-                DataAxis<AxisItem, HeaderItem> axis = AxisList[i];
-                items.Add(axis.GetByIndex(indexFrom).Item);
+                items.Add(this[i, indexFrom].Item);
             }
             remove(indexFrom);
             insert(indexTo, items);
@@ -268,6 +267,7 @@ namespace WelleLia.CubeBrowser.Data
             {
                 AxisList[i].UnmergeHeaders();
             }
+            HeadersMerged = false;
         }
         public void MergeHeaders()
         {
@@ -350,6 +350,7 @@ namespace WelleLia.CubeBrowser.Data
 
             foreach (var item in AxisList)
                 clone.AxisList.Add(item.Clone());
+            clone.HeadersMerged = HeadersMerged;
             return clone;
         }
     }

@@ -36,6 +36,8 @@ namespace WelleLia.CubeBrowser.Data
 
         private void ColDim_LineSwapped(int indexFrom, int indexTo)
         {
+            if (cells == null)
+                return;
             for (int i = 0; i < cells.GetLength(1); i++)
             {
                 float store = this.cells[indexTo, i];
@@ -46,6 +48,8 @@ namespace WelleLia.CubeBrowser.Data
 
         private void RowDim_LineSwapped(int indexFrom, int indexTo)
         {
+            if (cells == null)
+                return;
             for (int i = 0; i < cells.GetLength(0); i++)
             {
                 float store = this.cells[i, indexTo];
@@ -56,6 +60,8 @@ namespace WelleLia.CubeBrowser.Data
 
         private void ColDim_LineMoved(int indexFrom, int indexTo)
         {
+            if (cells == null)
+                return;
             float[] storedCol = new float[cells.GetLength(1)];
             for (int i = 0; i < cells.GetLength(1); i++)
                 storedCol[i] = cells[indexFrom, i];
@@ -79,6 +85,8 @@ namespace WelleLia.CubeBrowser.Data
 
         private void RowDim_LineMoved(int indexFrom, int indexTo)
         {
+            if (cells == null)
+                return;
 
             float[] storedRow = new float[cells.GetLength(0)];
             for (int i = 0; i < cells.GetLength(0); i++)
@@ -111,6 +119,8 @@ namespace WelleLia.CubeBrowser.Data
 
         private void RowDim_LineInserted(int index)
         {
+            if (cells == null)
+                return;
             float[,] newCells = new float[cells.GetLength(0), cells.GetLength(1) + 1];
             for (int i = 0; i < cells.GetLength(0); i++)
                 for (int j = 0; j < index; j++)
@@ -125,6 +135,8 @@ namespace WelleLia.CubeBrowser.Data
 
         private void ColDim_LineInserted(int index)
         {
+            if (cells == null)
+                return;
             float[,] newCells = new float[cells.GetLength(0) + 1, cells.GetLength(1)];
             for (int i = 0; i < index; i++)
                 for (int j = 0; j < cells.GetLength(1); j++)
@@ -139,6 +151,8 @@ namespace WelleLia.CubeBrowser.Data
 
         private void ColDim_LineRemoved(int index)
         {
+            if (cells == null)
+                return;
             for (int x = index; x < this.Width && x < cells.GetLength(0) - 1; x++)
                 for (int y = 0; y < this.Height && y < cells.GetLength(1); y++)
                     cells[x, y] = cells[x + 1, y];
@@ -146,6 +160,8 @@ namespace WelleLia.CubeBrowser.Data
 
         private void RowDim_LineRemoved(int index)
         {
+            if (cells == null)
+                return;
             for (int x = 0; x < this.Width && x < cells.GetLength(0); x++)
                 for (int y = index; y < this.Height && y < cells.GetLength(1) - 1; y++)
                     cells[x, y] = cells[x, y + 1];
@@ -163,6 +179,8 @@ namespace WelleLia.CubeBrowser.Data
 
         void all_CollapseLines(bool column, List<List<int>> ranges, int from, int to, CollapseMode collapseMode, float percentileFactor)
         {
+            if (cells == null)
+                return;
             /*  For each collapsed row (every 'ranges' entry) 
              *  0. accumulate totals in a dictionary that maps a row index to a list of values it was replacing (to facilitate e.g. average&sorting), then sort lists
              *  1. while accumulating, count non-nan per cell --> count
@@ -578,7 +596,7 @@ namespace WelleLia.CubeBrowser.Data
                 else
                     for (int k = 0; k < RowDim.LevelCount; k++)
                         if (RowDim[k, i].Item != null || replacement[k, j].Item != null)
-                            if (!RowDim[k, i].Item.Equals(replacement[k, j].Item))
+                            if (RowDim[k, i].Item == null || !RowDim[k, i].Item.Equals(replacement[k, j].Item))
                             {
                                 equal = false;
                                 reachedLevel = k;
@@ -587,7 +605,7 @@ namespace WelleLia.CubeBrowser.Data
 
                 bool oldIndexLarger = false;
                 if (!equal && i < RowDim.IndexCount)
-                    if (j >= replacement.IndexCount || RowDim[reachedLevel, i].Item.CompareTo(replacement[reachedLevel, j].Item) < 0)
+                    if (j >= replacement.IndexCount || Comparer<HeaderItem>.Default.Compare(RowDim[reachedLevel, i].Item, replacement[reachedLevel, j].Item) < 0)
                         oldIndexLarger = true;
 
                 if (equal || oldIndexLarger)

@@ -42,7 +42,7 @@ namespace WelleLia.CubeBrowser.Helpers
 
         public int GetHashCode(HashCode obj)
         {
-            return BitConverter.ToInt32(hash, 0);
+            return BitConverter.ToInt32(obj.hash, 0);
         }
     }
 }

@@ -8,7 +8,7 @@ namespace WelleLia.CubeBrowser.Helpers
     {
         public static TimeLogger Start( string id )
         {
-            var tl = new TimeLogger();
+            var tl = new TimeLogger { Id = id };
             Register( id, tl );
             return tl;
         }

@@ -74,7 +74,8 @@ namespace WelleLia.CubeBrowser.Package {
             
             while (byteList[index] != 3) {
                 values.Add(byteList[index]);
-                index++;
+                values.Add(byteList[index + 1]);
+                index += 2;
             }
             index++;
             return Encoding.Unicode.GetString(values.ToArray());

@@ -253,6 +253,8 @@ namespace WelleLia.CubeBrowser.Package {
     }
 
     public class FileUpdatePackage : CubePackage {
+        public bool Error { get; set; }
+
         public FileUpdatePackage(byte[] input) {
             try {
                 string newPath = FilePath.ProgramFolder + "\\ToInstall";
@@ -320,6 +322,7 @@ namespace WelleLia.CubeBrowser.Package {
                     }
                 }
             } catch (Exception) {
+                Error = true;
             }
         }
 

@@ -85,7 +85,8 @@ namespace WelleLia.CubeBrowser.Package {
 
         private PackedField readMeasureField(ByteReader br, bool addField) {
             var pf = new PackedField(br.ReadUInt());
-            Values.Add(pf);
+            if (addField)
+                Values.Add(pf);
 
             if (br.PeekByte() == 151) {
                 br.ReadByte();
@@ -198,7 +199,7 @@ namespace WelleLia.CubeBrowser.Package {
 
             // SETTINGS
             bw.writeByte(1);
-            bw.writeByte(0);
+            bw.writeByte(UseTopCount ? 1 : 0);
 
             if (FullQuery)
                 bw.writeByte(1);

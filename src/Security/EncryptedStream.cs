@@ -67,6 +67,7 @@ namespace WelleLia.CubeBrowser.Security
 							int read = stream.ReadByte();
 							if (read == -1)
 							{
+								state = EncryptedStreamState.Closed;
 								break;
 							}
 							input1[readBytes] = (byte)read;
@@ -108,6 +109,7 @@ namespace WelleLia.CubeBrowser.Security
 			}
 			catch
 			{
+				state = EncryptedStreamState.Closed;
 			}
 			finally
 			{

@@ -147,7 +147,7 @@ namespace WelleLia.CubeBrowser.Structure
 
         public PatternInfo Clone()
         {
-            return new PatternInfo(Name, ShowName, RedBack, GreenBack, BlueBack, RedText, GreenText, BlueText, FontName, FontSize, FontStyle, Height, WhiteSpace);
+            return new PatternInfo(Name, ShowName, RedBack, GreenBack, BlueBack, RedText, GreenText, BlueText, FontName, FontSize, FontStyle, Height, WhiteSpace) { InfoExists = InfoExists };
         }
 
         public string GetHash()

@@ -37,7 +37,7 @@ namespace WelleLia.CubeBrowser.Structure
         /// </summary>
         /// <param name="item"></param>
         /// <returns></returns>
-        public bool IsFieldRelated(ValueField item)
+        public bool IsFieldRelated(SplitField item)
         {
             if (measureLinks.Count == 0)
                 return true;

@@ -1,6 +1,7 @@
 // Stand-in for the cube server, which can't be had here. It does the server's side of what the
 // library's client code expects: the "[Check]" exchange, the challenge handshake, then
-// EncryptedStream's framing, answering each PingPackage with a PingResponsePackage. Nothing more.
+// EncryptedStream's framing, answering each PingPackage with a PingResponsePackage and closing the
+// connection on a DisconnectPackage. Nothing more.
 // Start: mono CubeServer.exe <port> <user> <password>   (listens on 127.0.0.1 until stopped)
 using System;
 using System.IO;
@@ -130,6 +131,8 @@ namespace CubeServerStandIn
                 int padding = BitConverter.ToInt32(header, 4);
                 var data = ReadBlocks(stream, key, length);
                 if (data == null)
+                    return;
+                if (length - padding > 0 && data[0] == new DisconnectPackage().ToBytes()[0])
                     return;
                 if (length - padding > 0 && data[0] == (byte)CubeCommand.PING)
                 {
