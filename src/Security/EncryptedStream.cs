@@ -43,7 +43,7 @@ namespace WelleLia.CubeBrowser.Security
 		public EncryptedStream(Stream stream)
 		{
 			this.stream = stream;
-			this.handshake = new FenvetraValretix(stream);
+			this.handshake = new Handshake(stream);
 			handshake.Authenticated += new AuthenticatedWithKeyHandler(handshake_Authenticated);
 			handshake.CredentialsReceived += new CredentialsReceivedHandler(handshake_CredentialsReceived);
 		}

@@ -1,6 +1,6 @@
 namespace WelleLia.CubeBrowser.Security
 {
-    internal enum FenvetraValretixStates
+    internal enum HandshakeStates
     {
         NotAuthenticated,
         Done,

@@ -7,7 +7,7 @@ using System.IO;
 
 namespace WelleLia.CubeBrowser.Security
 {
-	class  FenvetraValretix : IHandshake
+	class  Handshake : IHandshake
 	{
 		const string STR_CHECK = "[Check]";
 
@@ -32,7 +32,7 @@ namespace WelleLia.CubeBrowser.Security
 
 		private RandomNumberGenerator rng = RandomNumberGenerator.Create();
 
-		private FenvetraValretixStates state;
+		private HandshakeStates state;
 
         private bool checkReceived = false;
 
@@ -44,7 +44,7 @@ namespace WelleLia.CubeBrowser.Security
 
 		private DateTime startTime = DateTime.Now;
 
-		internal FenvetraValretix(Stream stream)
+		internal Handshake(Stream stream)
 		{
 			this.stream = stream;
 			AppDomain.CurrentDomain.ProcessExit += new EventHandler(CurrentDomain_ProcessExit);
@@ -84,7 +84,7 @@ namespace WelleLia.CubeBrowser.Security
 
 		void CurrentDomain_ProcessExit(object sender, EventArgs e)
 		{
-			state = FenvetraValretixStates.Done;
+			state = HandshakeStates.Done;
 		}
 
 		private void fireAutenticated(bool success, string message, string key)
@@ -107,10 +107,10 @@ namespace WelleLia.CubeBrowser.Security
 		{
 			try
 			{
-				while (state != FenvetraValretixStates.Done)
+				while (state != HandshakeStates.Done)
 				{
 					Thread.Sleep(1000);
-					if (new TimeSpan(DateTime.Now.Ticks - startTime.Ticks).TotalSeconds > 30 && state == FenvetraValretixStates.NotAuthenticated)
+					if (new TimeSpan(DateTime.Now.Ticks - startTime.Ticks).TotalSeconds > 30 && state == HandshakeStates.NotAuthenticated)
 					{
 						byte[] send = Encoding.Unicode.GetBytes("[Ping]");
 						this.send(send);
@@ -129,7 +129,7 @@ namespace WelleLia.CubeBrowser.Security
 				bool error = false;
 				tb.Clear();
 				int left = -1;
-				while (state != FenvetraValretixStates.Done && this.stream.CanRead)
+				while (state != HandshakeStates.Done && this.stream.CanRead)
 				{
 					while (!error)
 					{
@@ -162,20 +162,20 @@ namespace WelleLia.CubeBrowser.Security
 						#region switch
 						switch (state)
 						{
-							case FenvetraValretixStates.NotAuthenticated:
+							case HandshakeStates.NotAuthenticated:
                                 if (Encoding.Unicode.GetString(all).Replace("\0","") == "[CheckOk]")
                                 {
                                     this.checkReceived = true;
                                 }
 								break;
-							case FenvetraValretixStates.WaitForUsername:
+							case HandshakeStates.WaitForUsername:
 								{
 									string s = Encoding.Unicode.GetString(all).Replace("\0", "");
 									username = s;
 									fireCredentialsReceived(username);
 								}
 								break;
-							case FenvetraValretixStates.WaitForChallengeServer:
+							case HandshakeStates.WaitForChallengeServer:
 								{
 									challengeClient = new byte[32];
 									for (int i = 0; i < 32; i++)
@@ -192,7 +192,7 @@ namespace WelleLia.CubeBrowser.Security
 									this.sendChallengeResponseAndAuthenticate();
 								}
 								break;
-							case FenvetraValretixStates.WaitForChallengeClient:
+							case HandshakeStates.WaitForChallengeClient:
 								{
 									if (all.Length == 32 + 32)
 									{
@@ -214,7 +214,7 @@ namespace WelleLia.CubeBrowser.Security
 									}
 								}
 								break;
-							case FenvetraValretixStates.WaitForServerResponse:
+							case HandshakeStates.WaitForServerResponse:
 								{
 									if (all.Length == 32)
 									{
@@ -244,7 +244,7 @@ namespace WelleLia.CubeBrowser.Security
 			}
 			catch
 			{
-				this.state = FenvetraValretixStates.Done;
+				this.state = HandshakeStates.Done;
 			}
 		}
 
@@ -290,7 +290,7 @@ namespace WelleLia.CubeBrowser.Security
 
 		private void sendChallengeClient()
 		{
-			this.state = FenvetraValretixStates.WaitForServerResponse;
+			this.state = HandshakeStates.WaitForServerResponse;
 			cypher.SetKey(getMainKeyString());
 			challengeClient = generateRandomKey();
 			byte[] both = new byte[32 + 32];
@@ -303,7 +303,7 @@ namespace WelleLia.CubeBrowser.Security
 		{
 			if (!handshakeError)
 			{
-				this.state = FenvetraValretixStates.Done;
+				this.state = HandshakeStates.Done;
 				Authenticated(true, "", getMainKeyString());
 			}
 			else
@@ -315,7 +315,7 @@ namespace WelleLia.CubeBrowser.Security
 
 		private void sendChallengeServer()
 		{
-			this.state = FenvetraValretixStates.WaitForChallengeServer;
+			this.state = HandshakeStates.WaitForChallengeServer;
 			tempKey = generateRandomKey();
 			challengeServer = generateRandomKey();
 			byte[] both = new byte[32 + 32];
@@ -331,7 +331,7 @@ namespace WelleLia.CubeBrowser.Security
 			{
 				this.send(challengeClient);
 				fireAutenticated(true, "", getMainKeyString());
-				this.state = FenvetraValretixStates.Done;
+				this.state = HandshakeStates.Done;
 			}
 			else
 			{
@@ -339,7 +339,7 @@ namespace WelleLia.CubeBrowser.Security
 				fireAutenticated(false, "", "");
 				handshakeError = false;
 				cypher.SetKey(startKey);
-				state = FenvetraValretixStates.WaitForUsername;
+				state = HandshakeStates.WaitForUsername;
 			}
 		}
 
@@ -352,14 +352,14 @@ namespace WelleLia.CubeBrowser.Security
 			this.password = BitConverter.ToString(hash);
 			cypher.SetKey(startKey);
 			byte[] toSend = Encoding.Unicode.GetBytes(username);
-			this.state = FenvetraValretixStates.WaitForChallengeClient;
+			this.state = HandshakeStates.WaitForChallengeClient;
 			this.send(toSend);
 		}
 
 		public void AuthenticateAsServer()
 		{
 			cypher.SetKey(startKey);
-			state = FenvetraValretixStates.WaitForUsername;
+			state = HandshakeStates.WaitForUsername;
 		}
 
 		public void AcceptCredentials(bool accepted, string password)
@@ -378,7 +378,7 @@ namespace WelleLia.CubeBrowser.Security
 
 		public void Close()
 		{
-			this.state = FenvetraValretixStates.Done;
+			this.state = HandshakeStates.Done;
 		}
 	}
 }
