@@ -93,7 +93,6 @@ namespace WelleLia.CubeBrowser.Data
 
         public void RemoveAt(int index)
         {
-            DataAxisItem<HeaderItem> removed = items[index];
             items.RemoveAt(index);
             do
             {

@@ -45,12 +45,12 @@ namespace WelleLia.CubeBrowser.Package {
 
         public void writeString(string str) {
             byteList.AddRange(Encoding.Unicode.GetBytes(str));
-            byteList.Add((byte) 3);
+            byteList.Add(3);
         }
 
         public void writeBool(bool value) {
-            if (value) writeByte((byte) 1);
-            else writeByte((byte) 0);
+            if (value) writeByte(1);
+            else writeByte(0);
         }
 
         public void writeMd5(string str) {

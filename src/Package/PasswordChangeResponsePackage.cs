@@ -10,8 +10,7 @@ namespace WelleLia.CubeBrowser.Package
         {
             var bytes = new ByteReader(input);
             bytes.ReadByte();
-            int variable = bytes.ReadInt();
-            Answer = (PasswordChangeResponseAnswer)variable;
+            Answer = (PasswordChangeResponseAnswer)bytes.ReadInt();
         }
     }
 }

@@ -110,8 +110,7 @@ namespace WelleLia.CubeBrowser.Package
             {
                 for (Int32 y = 0; y < height; y++)
                 {
-                    Single? temp = this.DataTable[x,y];
-                    bw.writeFloat(temp.HasValue ? temp.Value : Single.NaN);
+                    bw.writeFloat(this.DataTable[x, y]);
                 }
             }
 
@@ -139,9 +138,7 @@ namespace WelleLia.CubeBrowser.Package
             {
                 for (Int32 y = 0; y < height; y++)
                 {
-                    Single temp = br.ReadFloat();
-                    
-                    this.DataTable[x, y] = temp;
+                    this.DataTable[x, y] = br.ReadFloat();
                 }
             }
         }

@@ -190,7 +190,7 @@ namespace WelleLia.CubeBrowser.Package {
                     bw.writeByte(3 + add);
                     bw.writeUInt((uint)TopCountIndex);
                 } else {
-                    bw.writeByte((byte)(1 + add));
+                    bw.writeByte(1 + add);
                 }
             } else {
                 bw.writeByte(0);

@@ -13,8 +13,7 @@ namespace WelleLia.CubeBrowser.Security
 
 		public void SetKey(string key)
 		{
-			byte[] hash = new SHA256Managed().ComputeHash(Encoding.Unicode.GetBytes(key));
-			this.key = hash;
+			this.key = new SHA256Managed().ComputeHash(Encoding.Unicode.GetBytes(key));
 		}
 
 		public byte[] Encrypt(byte[] decryptedBytes)

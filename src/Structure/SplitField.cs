@@ -38,7 +38,6 @@ namespace WelleLia.CubeBrowser.Structure
 
                 var data = FileExtensions.ReadAllBytes(WelleLia.FileControl.FilePath.UserData + @"Cache\level_" + cubeId + "_" + this.Id + ".bin");
 
-                var sha256 = System.Security.Cryptography.SHA256.Create();
                 HashCode = new HashCode(data);
                 Members.Clear();
 
