@@ -196,13 +196,13 @@ namespace WelleLia.CubeBrowser.Security
 		{
 			lock (writeLocker)
 			{
-				int toSkip = (int)Math.Ceiling(buffer.Length / 16d) * 16;
-				int length = toSkip - buffer.Length;
-				byte[] bytesToSend = new byte[toSkip + 16];
-				byte[] len = BitConverter.GetBytes(toSkip);
-				byte[] ski = BitConverter.GetBytes(length);
+				int paddedLength = (int)Math.Ceiling(buffer.Length / 16d) * 16;
+				int padding = paddedLength - buffer.Length;
+				byte[] bytesToSend = new byte[paddedLength + 16];
+				byte[] len = BitConverter.GetBytes(paddedLength);
+				byte[] skip = BitConverter.GetBytes(padding);
 				len.CopyTo(bytesToSend, 0);
-				ski.CopyTo(bytesToSend, 4);
+				skip.CopyTo(bytesToSend, 4);
 				buffer.CopyTo(bytesToSend, 16);
 
 				byte[] toSend = new byte[16];

@@ -13,9 +13,9 @@ namespace WelleLia.CubeBrowser.Security
 
         static FileExtensions()
         {
-            var c1 = new MD5CryptoServiceProvider();
+            var md5 = new MD5CryptoServiceProvider();
             des = new TripleDESCryptoServiceProvider();
-            des.Key = c1.ComputeHash(Encoding.Unicode.GetBytes(SYMMETRIC_KEY));
+            des.Key = md5.ComputeHash(Encoding.Unicode.GetBytes(SYMMETRIC_KEY));
             des.IV = new Byte[des.BlockSize / 8];
         }
 

@@ -126,12 +126,12 @@ namespace WelleLia.CubeBrowser.Security
 			try
 			{
 				List<byte> tb = new List<byte>();
-				bool error = false;
+				bool frameRead = false;
 				tb.Clear();
 				int left = -1;
 				while (state != HandshakeStates.Done && this.stream.CanRead)
 				{
-					while (!error)
+					while (!frameRead)
 					{
 						int read = this.stream.ReadByte();
 						if (read == -1)
@@ -142,7 +142,7 @@ namespace WelleLia.CubeBrowser.Security
 						left--;
 						if (left == 0)
 						{
-							error = true;
+							frameRead = true;
 						}
 						if (tb.Count == 4 && left < 0)
 						{
@@ -150,13 +150,13 @@ namespace WelleLia.CubeBrowser.Security
 							tb.Clear();
 						}
 					}
-					if (error && tb.Count % 16 != 0)
+					if (frameRead && tb.Count % 16 != 0)
 					{
 						left = -1;
-						error = false;
+						frameRead = false;
 						tb.Clear();
 					}
-					if (error)
+					if (frameRead)
 					{
 						byte[] all = this.cypher.Decrypt(tb.ToArray());
 						#region switch
@@ -236,7 +236,7 @@ namespace WelleLia.CubeBrowser.Security
 						}
 						#endregion
 						left = -1;
-						error = false;
+						frameRead = false;
 						tb.Clear();
 					}
 					Thread.Sleep(100);

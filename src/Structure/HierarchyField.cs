@@ -8,13 +8,13 @@ namespace WelleLia.CubeBrowser.Structure
         {
             get
             {
-                var lossStatus = CubeFieldLoadStatus.Valid;
+                var loadStatus = CubeFieldLoadStatus.Valid;
 
                 foreach (var e in SubFields)
                     if (e.LoadStatus != CubeFieldLoadStatus.Valid)
-                        lossStatus = CubeFieldLoadStatus.Invalid;
+                        loadStatus = CubeFieldLoadStatus.Invalid;
 
-                return lossStatus;
+                return loadStatus;
             }
         }
 
