@@ -17,11 +17,11 @@ namespace WelleLia.CubeBrowser.Package {
                 return new ForgotPasswordResponsePackage(input);
             } else if (input[0] == 61) {
                 return new DataPointUpdatePackage(input);
-            } else if (input[0] == 80) {
+            } else if (input[0] == (byte)CubeCommand.MESSAGE) {
                 return new MessagePackage(input);
-            } else if (input[0] == 81) {
+            } else if (input[0] == (byte)CubeCommand.PING) {
                 return new PingPackage();
-            } else if (input[0] == 82) {
+            } else if (input[0] == (byte)CubeCommand.PING_RESPONSE) {
                 return new PingResponsePackage();
             } else if (input[0] == 83) {
                 return new DisconnectPackage(input);
@@ -41,11 +41,11 @@ namespace WelleLia.CubeBrowser.Package {
                 return new StructureFragmentValuePackage(input);
             } else if (input[0] == 105) {
                 return new DataPackage(input);
-            } else if (input[0] == 106) {
+            } else if (input[0] == (byte)EPackageType.Table) {
                 return new TableDataPackage(input);
 			} else if (input[0] == 107) {
 				return new MoreInfoPackage(input);
-            } else if (input[0] == 109) {
+            } else if (input[0] == (byte)EPackageType.RequestError) {
                 return new RequestErrorPackage(input);
             } else if (input[0] == 111) {
                 return new StructurePatternPackage(input);
